@@ -1,0 +1,17 @@
+using MachineManager.Helpers;
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace MachineManager.Models
+{
+    /// <summary>
+    /// Adds no members; all fields and change events come from Base.BrowserPlugins.
+    /// </summary>
+    public class BrowserPlugins : Base.BrowserPlugins
+    {
+        public BrowserPlugins() : base()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,17 @@
+using MachineManager.Helpers;
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace MachineManager.Models
+{
+    /// <summary>
+    /// Adds no members; all fields and change events come from Base.MachineImages.
+    /// </summary>
+    public class MachineImages : Base.MachineImages
+    {
+        public MachineImages() : base()
+        {
+        }
+
+    }
+}

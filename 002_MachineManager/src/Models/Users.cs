@@ -1,0 +1,17 @@
+using MachineManager.Helpers;
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace MachineManager.Models
+{
+    /// <summary>
+    /// Adds no members; all fields and change events come from Base.Users.
+    /// </summary>
+    public class Users : Base.Users
+    {
+        public Users() : base()
+        {
+        }
+
+    }
+}
