@@ -91,11 +91,14 @@ namespace MachineManager.RestWrapper
             return collection;
         }
 
-        public async Task<ObservableCollection<T>> Query<T>(ObservableCollection<T> collection, bool clear = false)
+        public async Task<ObservableCollection<T>> Query<T>(ObservableCollection<T> collection, bool clear = false, bool showArchived = false)
         {
             // The fetch finishes before the clear, so if the request throws, the existing items
             // stay in the collection.
-            List<T> result = await this.ExecuteList<T>(action: "index");
+            RestRequest request = PrepareRequest<T>("index");
+            // Archived rows are left out unless asked for.
+            if (showArchived) { request.AddQueryParameter("show_archived", "1"); }
+            List<T> result = await this.Execute<List<T>>(request);
 
             // Without clear, the fetched items are appended to whatever the collection already
             // holds, which can duplicate earlier results.

@@ -8,7 +8,7 @@ namespace MachineManager.Models.Base {
   /// A language that browsers, countries and machine images refer to. Its collections hold those
   /// related records.
   /// </summary>
-  public class Languages : INotifyPropertyChanged {
+  public partial class Languages : INotifyPropertyChanged {
     private Int32 _id;
     private String _name;
     private String _code;

@@ -1,0 +1,10 @@
+namespace MachineManager.Manager
+{
+    public enum StatusItemStates
+    {
+        NotChecked,
+        Insufficient,
+        BareMinimum,
+        Passed
+    }
+}

@@ -1,0 +1,12 @@
+namespace MachineManager.Models
+{
+    public enum MachineStates
+    {
+        Unknown,
+        Installing,
+        Starting,
+        Running,
+        Stopped,
+        Aborted
+    }
+}
