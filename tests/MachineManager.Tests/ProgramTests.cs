@@ -19,6 +19,7 @@ namespace MachineManager.Tests
             {
                 RememberMe = true,
                 Username = "alice",
+                ShareAddress = "127.0.0.1",
                 loginWindow = new WindowConfig { Left = 10, Top = 20 },
                 mainWindow = new WindowConfig { Left = 30, Top = 40, Width = 800, Height = 600, Maximized = true }
             };
@@ -29,6 +30,7 @@ namespace MachineManager.Tests
 
             Assert.True(loaded.RememberMe);
             Assert.Equal("alice", loaded.Username);
+            Assert.Equal("127.0.0.1", loaded.ShareAddress);
             Assert.Equal(new[] { 10.0, 20.0, 0x270F, 0x270F }, new[] { loaded.loginWindow.Left, loaded.loginWindow.Top, loaded.loginWindow.Width, loaded.loginWindow.Height });
             Assert.Equal(new[] { 30.0, 40.0, 800, 600 }, new[] { loaded.mainWindow.Left, loaded.mainWindow.Top, loaded.mainWindow.Width, loaded.mainWindow.Height });
             Assert.True(loaded.mainWindow.Maximized);
@@ -36,6 +38,7 @@ namespace MachineManager.Tests
             Config defaults = Config.Load(path);
             Assert.False(defaults.RememberMe);
             Assert.Equal(string.Empty, defaults.Username);
+            Assert.Equal("203.0.113.10", defaults.ShareAddress);
             Assert.Equal(-1, defaults.mainWindow.Left);
         }
 

@@ -12,6 +12,10 @@ namespace MachineManager.Manager.Config
         public string Username = string.Empty;
         public WindowConfig loginWindow = new WindowConfig();
         public WindowConfig mainWindow = new WindowConfig();
+        /// <summary>
+        /// The address of the file server whose share MainWindow mounts as K:.
+        /// </summary>
+        public string ShareAddress = "203.0.113.10";
 
         public static Config Load(string path)
         {

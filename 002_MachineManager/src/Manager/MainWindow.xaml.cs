@@ -88,6 +88,10 @@ namespace MachineManager.Manager {
 			DialogSettings.ColorScheme = MetroDialogColorScheme.Theme;
 			Config = (Application.Current as App).Config;
 			WindowConfig.Apply(Config.mainWindow, this);
+			virtualBox.EventSource.RegisterListener(this, new[] {
+				VBoxEventType.VBoxEventType_OnExtraDataChanged,
+				VBoxEventType.VBoxEventType_OnMachineRegistered
+			}, 1);
 			// Setup is async and is not awaited. The constructor returns while the user and
 			// machines are still loading.
 			Setup();
@@ -834,7 +838,7 @@ namespace MachineManager.Manager {
 					// The K: drive mount must follow LoadUser, because the share name and
 					// credentials come from the user record. It must also precede machine loading,
 					// since launches share K:.
-					await Execute.RunAsync("net", "use K: " + QuoteArgument("\\\\203.0.113.10\\" + User.samba_share_name) + " " + QuoteArgument(User.samba_password) + " /USER:" + QuoteArgument(User.samba_username), false, true);
+					await Execute.RunAsync("net", "use K: " + QuoteArgument("\\\\" + Config.ShareAddress + "\\" + User.samba_share_name) + " " + QuoteArgument(User.samba_password) + " /USER:" + QuoteArgument(User.samba_username), false, true);
 				}
 				catch(Exception err) {
 					Log.WriteLine("Error while loading user data: '{0}'", err.Message);
