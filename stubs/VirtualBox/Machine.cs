@@ -1,27 +1,43 @@
-// Part of the VirtualBox stand-in (see VirtualBox.cs): a machine's record, its snapshots and
-// shared folders, and a guest that keeps the directories and files put into it.
+// Part of the VirtualBox stand-in (see VirtualBox.cs): a machine's record, kept in a settings file
+// in the shape of a .vbox file, its snapshots and shared folders, and a guest that keeps the
+// directories and files put into it.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace VirtualBox
 {
     internal class Machine : IMachine
     {
+        private static readonly XNamespace ns = "http://www.virtualbox.org/";
         private readonly VirtualBox owner;
         private readonly Dictionary<string, string> extraData = new Dictionary<string, string>();
         private readonly List<ISharedFolder> sharedFolders = new List<ISharedFolder>();
         private readonly List<ISnapshot> snapshots = new List<ISnapshot>();
         private readonly Guest guest = new Guest();
 
-        public Machine(VirtualBox owner, string name, string osTypeId, string settingsFilePath)
+        public Machine(VirtualBox owner, string name, string osTypeId, string settingsFilePath, string id = null)
         {
             this.owner = owner;
             Name = name;
             OSTypeId = osTypeId;
             SettingsFilePath = settingsFilePath;
-            Id = Guid.NewGuid().ToString();
+            Id = id ?? Guid.NewGuid().ToString();
+        }
+
+        /// <summary>
+        /// Reads back what SaveSettings writes: the uuid, name, OS type and extra data.
+        /// </summary>
+        internal static Machine Load(VirtualBox owner, string settingsFile)
+        {
+            XElement element = XDocument.Load(settingsFile).Root.Element(ns + "Machine");
+            var machine = new Machine(owner, (string)element.Attribute("name"), (string)element.Attribute("OSType"),
+                settingsFile, Guid.Parse((string)element.Attribute("uuid")).ToString());
+            foreach (XElement item in element.Elements(ns + "ExtraData").Elements(ns + "ExtraDataItem"))
+                machine.extraData[(string)item.Attribute("name")] = (string)item.Attribute("value");
+            return machine;
         }
 
         public string Name { get; }
@@ -56,6 +72,12 @@ namespace VirtualBox
 
         public void SaveSettings()
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(SettingsFilePath));
+            new XDocument(new XElement(ns + "VirtualBox",
+                new XElement(ns + "Machine", new XAttribute("uuid", "{" + Id + "}"), new XAttribute("name", Name), new XAttribute("OSType", OSTypeId),
+                    new XElement(ns + "ExtraData", extraData.Select(item =>
+                        new XElement(ns + "ExtraDataItem", new XAttribute("name", item.Key), new XAttribute("value", item.Value)))))))
+                .Save(SettingsFilePath);
         }
 
         public void LockMachine(Session session, LockType lockType)
@@ -110,14 +132,20 @@ namespace VirtualBox
         }
     }
 
+    /// <summary>
+    /// The machine is shown only through the interface, so that serializing a machine does not
+    /// loop back to it, as with VirtualBox's own COM objects.
+    /// </summary>
     internal class Snapshot : ISnapshot
     {
+        private readonly IMachine machine;
+
         public Snapshot(IMachine machine)
         {
-            Machine = machine;
+            this.machine = machine;
         }
 
-        public IMachine Machine { get; }
+        IMachine ISnapshot.Machine { get { return machine; } }
     }
 
     internal class SharedFolder : ISharedFolder

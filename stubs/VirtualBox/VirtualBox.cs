@@ -1,6 +1,6 @@
 // Stand-in for VirtualBox, the hypervisor whose COM API the program drives. A host program is not
-// rebuilt here: this is a plain in-memory stand-in that keeps the machines registered in this
-// process and reports this computer's figures. It runs no virtual machine.
+// rebuilt here: this is a plain stand-in that keeps the machines registered in this process, each
+// with its settings file, and reports this computer's figures. It runs no virtual machine.
 // On Windows it is registered for COM with regasm (see the README), so that the program's check
 // by CLSID finds it.
 using System;
@@ -20,6 +20,30 @@ namespace VirtualBox
         // machines and the same event source.
         private static readonly List<IMachine> machines = new List<IMachine>();
         private static readonly EventSource eventSource = new EventSource();
+        private static bool loaded;
+
+        private static string MachineFolder
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "VirtualBox VMs"); }
+        }
+
+        /// <summary>
+        /// The first instance registers every settings file one folder deep under the machine folder.
+        /// </summary>
+        public VirtualBox()
+        {
+            lock (machines)
+            {
+                if (loaded)
+                    return;
+                loaded = true;
+                if (!Directory.Exists(MachineFolder))
+                    return;
+                foreach (string folder in Directory.GetDirectories(MachineFolder))
+                    foreach (string settingsFile in Directory.GetFiles(folder, "*.vbox"))
+                        machines.Add(Machine.Load(this, settingsFile));
+            }
+        }
 
         public string Version { get { return "5.2.2"; } }
         public string APIVersion { get { return "5_2"; } }
@@ -39,8 +63,7 @@ namespace VirtualBox
         {
             if (string.IsNullOrEmpty(settingsFile))
             {
-                string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "VirtualBox VMs", name);
-                settingsFile = Path.Combine(folder, name + ".vbox");
+                settingsFile = Path.Combine(MachineFolder, name, name + ".vbox");
             }
             return new Machine(this, name, osTypeId, settingsFile);
         }
