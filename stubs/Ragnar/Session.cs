@@ -1,6 +1,7 @@
 // Stand-in for Ragnar, a libtorrent binding that no package registry serves. It has no peers and
-// no network of its own: a torrent's name and length come from its .torrent file, and its status
-// is measured from the bytes that stand under the save folder.
+// listens nowhere: a torrent's name and length come from its .torrent file, its content from its
+// first web seed (BEP 19) over HTTP, and its status is measured from the bytes that stand under the
+// save folder.
 using System;
 using System.IO;
 using System.Net;

@@ -1,8 +1,11 @@
-// Part of the Ragnar stand-in (see Session.cs): a torrent's status, measured from the bytes that
-// stand under SavePath/name.
+// Part of the Ragnar stand-in (see Session.cs): a torrent's content, fetched from its web seed, and
+// its status, measured from the bytes that stand under SavePath/name.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 
 namespace Ragnar
 {
@@ -24,6 +27,31 @@ namespace Ragnar
             this.savePath = savePath;
             this.info = info;
             lastBytes = BytesPresent();
+            if (info.WebSeed != null)
+                Task.Run(() => FetchFromWebSeed());
+        }
+
+        /// <summary>
+        /// A single file comes from the seed itself, or from seed + name when the seed ends in '/';
+        /// each file of a multi-file torrent from seed + name + '/' + its path. A seed that fails
+        /// leaves the torrent downloading, as one with no peers.
+        /// </summary>
+        private void FetchFromWebSeed()
+        {
+            var sources = new Dictionary<string, string>();
+            if (info.Files.Count == 0)
+                sources[info.WebSeed.EndsWith("/") ? info.WebSeed + info.Name : info.WebSeed] = info.Name;
+            foreach (string file in info.Files)
+                sources[info.WebSeed + info.Name + "/" + file] = info.Name + "/" + file;
+            using (var client = new WebClient())
+            {
+                foreach (var source in sources)
+                {
+                    string target = Path.Combine(savePath, source.Value);
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    client.DownloadFile(source.Key, target);
+                }
+            }
         }
 
         public TorrentStatus QueryStatus()

@@ -1,7 +1,8 @@
-// Part of the Ragnar stand-in (see Session.cs): the name and total length from a .torrent file's
-// bencoded info dictionary.
+// Part of the Ragnar stand-in (see Session.cs): the name, total length and file paths from a .torrent
+// file's bencoded info dictionary, and its first web seed.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Ragnar
@@ -10,6 +11,11 @@ namespace Ragnar
     {
         public string Name;
         public long Length;
+        public string WebSeed;
+        /// <summary>
+        /// A multi-file torrent's paths, their parts joined by '/'; empty for a single file.
+        /// </summary>
+        public List<string> Files = new List<string>();
 
         public static TorrentInfo Parse(byte[] data)
         {
@@ -21,11 +27,22 @@ namespace Ragnar
             if (info.TryGetValue("files", out files))
             {
                 foreach (Dictionary<string, object> file in (List<object>)files)
+                {
                     result.Length += (long)file["length"];
+                    result.Files.Add(string.Join("/", ((List<object>)file["path"]).Select(part => Encoding.UTF8.GetString((byte[])part))));
+                }
             }
             else
             {
                 result.Length = (long)info["length"];
+            }
+            // BEP 19: url-list is one string or a list of strings.
+            object seeds;
+            if (torrent.TryGetValue("url-list", out seeds))
+            {
+                var seed = seeds as byte[] ?? ((List<object>)seeds).OfType<byte[]>().FirstOrDefault();
+                if (seed != null && seed.Length > 0)
+                    result.WebSeed = Encoding.UTF8.GetString(seed);
             }
             return result;
         }

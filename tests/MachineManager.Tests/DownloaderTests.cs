@@ -127,24 +127,24 @@ namespace MachineManager.Tests
         [Fact]
         public async Task TorrentDownloadsUntilThePayloadStandsInTheFolder()
         {
+            server.ChunkSize = 16384;
+            server.Delay = 40;
             Directory.CreateDirectory(folder);
             string torrent = Path.Combine(folder, "payload.torrent");
+            string seed = server.Url + "files/payload.bin";
             File.WriteAllBytes(torrent, Encoding.ASCII.GetBytes(
-                "d8:announce20:http://127.0.0.1:1/a4:infod6:lengthi5000e4:name8:data.bin12:piece lengthi16384e6:pieces20:"
-                + new string('0', 20) + "ee"));
+                "d8:announce20:http://127.0.0.1:1/a8:url-list" + seed.Length + ":" + seed + "4:infod6:lengthi" + server.Body.Length
+                + "e4:name8:data.bin12:piece lengthi16384e6:pieces20:" + new string('0', 20) + "ee"));
             var downloader = new TorrentDownloader { FromUrl = torrent, ToFolder = folder };
 
             Task download = downloader.Start();
-            await Until(() => downloader.State == States.Downloading);
-            await Task.Delay(300);
-            Assert.Equal(States.Downloading, downloader.State);
-
-            File.WriteAllBytes(Path.Combine(folder, "data.bin"), new byte[5000]);
+            await Until(() => downloader.Percentage > 0);
 
             await Until(() => download.IsCompleted);
             await download;
             Assert.Equal(States.Complete, downloader.State);
             Assert.Equal("data.bin", downloader.Name);
+            Assert.Equal(server.Body, File.ReadAllBytes(Path.Combine(folder, "data.bin")));
         }
     }
 }
