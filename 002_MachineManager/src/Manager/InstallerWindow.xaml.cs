@@ -27,10 +27,10 @@ namespace MachineManager.Manager
         {
             InitializeComponent();
 
-            this.DataContext = this;
-
             ActivityIndicator = new ActivityIndicator();
             ActivityIndicator.ScaleFactor = 0.85;
+
+            this.DataContext = this;
 
             Setup();
         }
