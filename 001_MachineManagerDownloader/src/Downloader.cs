@@ -94,7 +94,11 @@ namespace MachineManager.Downloader
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             CalculateSpeed();
+            // Complete, Failed and Stopped are final: the timer ends after the tick that shows them.
+            States state = State;
             Update();
+            if (state == States.Complete || state == States.Failed || state == States.Stopped)
+                timer.Stop();
         }
 
         private void CalculateSpeed()
@@ -104,7 +108,9 @@ namespace MachineManager.Downloader
                 // The stopwatch runs only while in Downloading (State starts and stops it), so ms
                 // covers only downloading time since the last reset.
                 long ms = sw.ElapsedMilliseconds;
-                long numBytesReceivedCurrently = numBytesReceivedTotal - numBytesReceivedLast;
+                // The total is read once, as progress events update it on another thread.
+                long numBytesReceivedNow = numBytesReceivedTotal;
+                long numBytesReceivedCurrently = numBytesReceivedNow - numBytesReceivedLast;
 
                 // If no bytes arrived since the last sample, neither Speed nor the stopwatch is
                 // reset, so the next sample averages over the whole idle stretch. Example: 0 bytes
@@ -121,7 +127,7 @@ namespace MachineManager.Downloader
 
                     // The byte baseline and the stopwatch are reset together so each sample only
                     // measures bytes received since the previous one.
-                    numBytesReceivedLast = numBytesReceivedTotal;
+                    numBytesReceivedLast = numBytesReceivedNow;
                     sw.Reset();
                     sw.Start();
                 }
@@ -428,7 +434,7 @@ namespace MachineManager.Downloader
         }
 
         /// <summary>
-        /// Path may be a folder (torrent downloads set it to ToFolder) or a single file, so both
+        /// Path may be a folder (a torrent's own folder under ToFolder) or a single file, so both
         /// are checked. A folder is deleted recursively with everything in it. If neither exists,
         /// nothing happens.
         /// </summary>
@@ -552,6 +558,7 @@ namespace MachineManager.Downloader
                 throw new Exception("To start the download must be in the Initializing state");
             // A new WebClient is created for each start so handlers from an earlier run are not
             // attached again.
+            client.Dispose();
             client = new WebClient();
             client.DownloadFileCompleted += Client_DownloadFileCompleted;
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
@@ -571,6 +578,14 @@ namespace MachineManager.Downloader
                 // Only moves to Failed if no completion event has already set another state.
                 if (State == States.Downloading)
                     State = States.Failed;
+            }
+            catch (OperationCanceledException)
+            {
+                // Cancel can end the task as cancelled; the completion handler has moved to Stopped.
+            }
+            finally
+            {
+                client.Dispose();
             }
         }
 
@@ -635,9 +650,9 @@ namespace MachineManager.Downloader
                     Url = FromUrl,
                 };
 
-                // A torrent may contain several files, so Path is the whole save folder and Delete
-                // removes it recursively.
-                Path = ToFolder;
+                // A torrent's files stand under ToFolder by the torrent's name, so Path is set to
+                // that once the metadata gives the name; ToFolder holds other downloads too.
+                Path = null;
                 var handle = session.AddTorrent(param);
                 bool HasMetadata = false;
 
@@ -654,6 +669,7 @@ namespace MachineManager.Downloader
                     {
                         HasMetadata = true;
                         Name = status.Name;
+                        Path = System.IO.Path.Combine(ToFolder, Name);
                     }
 
                     if (status.Paused && State != States.Paused)
@@ -666,6 +682,7 @@ namespace MachineManager.Downloader
                     // session ends.
                     if (status.IsSeeding)
                     {
+                        status.Dispose();
                         State = States.Complete;
                         return;
                     }
@@ -682,6 +699,7 @@ namespace MachineManager.Downloader
                     // Progress is a fraction from 0 to 1. Example: 0.437 * 100 = 43.7, truncated
                     // to 43.
                     Percentage = (int)(status.Progress * 100f);
+                    status.Dispose();
 
                     // Polls the session status every 100 ms.
                     await Task.Delay(100);

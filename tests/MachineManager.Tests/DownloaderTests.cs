@@ -98,8 +98,8 @@ namespace MachineManager.Tests
             await Until(() => downloader.Percentage > 0);
             await downloader.Cancel();
 
-            await Until(() => downloader.State == States.Stopped);
-            await Task.WhenAny(download);
+            await download;
+            Assert.Equal(States.Stopped, downloader.State);
         }
 
         [Fact]
@@ -145,6 +145,10 @@ namespace MachineManager.Tests
             Assert.Equal(States.Complete, downloader.State);
             Assert.Equal("data.bin", downloader.Name);
             Assert.Equal(server.Body, File.ReadAllBytes(Path.Combine(folder, "data.bin")));
+
+            downloader.Delete();
+            Assert.False(File.Exists(Path.Combine(folder, "data.bin")));
+            Assert.True(File.Exists(torrent));
         }
     }
 }
