@@ -17,8 +17,8 @@ namespace MachineManager.Manager
         {
             Log.WriteLine("Starting...");
 
-            // Config is loaded before the instance check so Application_Exit always has a Config
-            // to save, even when this instance shuts down.
+            // Config is loaded before the instance check; Application_Exit saves it only in the
+            // copy that holds the handle.
             Config = Manager.Config.Config.Load("config.xml");
 
             //Make sure the application is single instanced
@@ -30,8 +30,8 @@ namespace MachineManager.Manager
             catch (Exception ex)
             {
                 Log.WriteLine("Could not obtain the handle! ({0})", ex.Message);
-                // Shutdown still raises Exit, which saves config and runs the drive disconnect,
-                // though the handle is released only if it was obtained.
+                // Shutdown still raises Exit, which leaves the running copy's config and drive
+                // alone, as this copy holds no handle.
                 Application.Current.Shutdown();
                 return;
             }
@@ -47,6 +47,9 @@ namespace MachineManager.Manager
 
         private void Application_Exit(object sender, ExitEventArgs e)
         {
+            if (singleGlobalInstance == null)
+                return;
+
             //See if we should not remember the username
             if(!Config.RememberMe)
             {

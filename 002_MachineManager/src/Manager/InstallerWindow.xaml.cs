@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using MachineManager.Downloader;
@@ -32,7 +33,13 @@ namespace MachineManager.Manager
 
             this.DataContext = this;
 
-            Setup();
+            // A setup that fails ends the dialog as failed, so the caller is not left waiting.
+            Setup().ContinueWith(task =>
+            {
+                Log.WL("VirtualBox setup failed: {0}", task.Exception.InnerException.Message);
+                this.DialogResult = false;
+                this.Close();
+            }, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         #endregion
@@ -56,6 +63,9 @@ namespace MachineManager.Manager
                 try
                 {
                     await downloader.Start();
+                    // Start ends a download that fails as Failed, without throwing.
+                    if (downloader.Failed)
+                        throw new Exception("The download failed.");
                 }
                 catch (Exception x)
                 {
@@ -77,6 +87,7 @@ namespace MachineManager.Manager
                 catch (Exception x)
                 {
                     Log.WL("Error while installing VirtualBox from '{0}': {1}", downloader.Path, x.Message);
+                    throw;
                 }
                 
                 Log.WL("Setup complete!");

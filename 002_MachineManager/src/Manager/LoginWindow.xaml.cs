@@ -267,6 +267,8 @@ namespace MachineManager.Manager
         private bool CheckStatus()
         {
             StatusItem status;
+            // Setup runs again after an installation; the rows of the earlier check go.
+            StatusItems.Clear();
 
             VirtualBox.VirtualBox vbox;
             try

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -67,11 +68,19 @@ namespace MachineManager.Manager
 
 		WindowFader windowFader = new WindowFader();
 
+		bool closed;
+
 		public MachineWindow(MetroWindow ownerWindow, Machines machine = null)
 		{
 			this.ownerWindow = ownerWindow;
 			this.Machine = machine;
-			Setup();
+			// An error that Setup ends with is logged and closes the window, as a failed load does.
+			Setup().ContinueWith(task =>
+			{
+				Log.WriteLine("Error while setting up the machine window: '{0}'", task.Exception.InnerException.Message);
+				new DialogWindow().ShowDialog("Error!", "There was a problem while loading the machine!", this, false);
+				this.Close();
+			}, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		/// <summary>
@@ -97,9 +106,14 @@ namespace MachineManager.Manager
 			this.ActivityIndicator = new ActivityIndicator();
 			this.ActivityIndicator.ScaleFactor = 0.85;
 			await LoadData();
+			// A failed load or random machine closes the window, and setup ends there.
+			if (closed)
+				return;
 
 			if (this.Machine == null)
 				await GetRandomMachine();
+			if (closed)
+				return;
 
 			AssignModels();
 
@@ -146,8 +160,7 @@ namespace MachineManager.Manager
 				{
 					Log.WriteLine("Could not load data: '{0}'", e.Message);
 					new DialogWindow().ShowDialog("Error!", "Could not load base data!", this, false);
-					// Closing does not stop Setup. After this returns, Setup still goes on to
-					// GetRandomMachine and AssignModels on the closed window.
+					// Closing ends Setup once this returns.
 					this.Close();
 				}
 			}
@@ -221,6 +234,7 @@ namespace MachineManager.Manager
 
 		private void MetroWindow_Closed(object sender, EventArgs e)
 		{
+			closed = true;
 			windowFader.Dispose();
 		}
 

@@ -121,10 +121,15 @@ namespace MachineManager.Manager {
 				LoadMachines(true);
 			}
 		}
-		void Launch_Machine_Button_Click(object sender, RoutedEventArgs e) {
+		async void Launch_Machine_Button_Click(object sender, RoutedEventArgs e) {
 			// launch
 			var m = (Machines)lvMachines.SelectedItem;
-			LaunchMachine(m);
+			try {
+				await LaunchMachine(m);
+			}
+			catch(Exception err) {
+				ReportLaunchError(err);
+			}
 		}
 		void ListViewItem_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
 			Console.WriteLine("Item clicked!");
@@ -143,8 +148,17 @@ namespace MachineManager.Manager {
 		async void MenuItem_LaunchMachine_Click(object sender, RoutedEventArgs e) {
 			var m = (Machines)lvMachines.SelectedItem;
 			using(ActivityIndicator.GetDisposable("Launching machine")) {
-				LaunchMachine(m);
+				try {
+					await LaunchMachine(m);
+				}
+				catch(Exception err) {
+					ReportLaunchError(err);
+				}
 			}
+		}
+		void ReportLaunchError(Exception err) {
+			Log.WriteLine("Error while launching machine: '{0}'", err.Message);
+			new DialogLib.DialogWindow().ShowDialog("Error!", "There was a problem while launching the machine!", this, false);
 		}
 		async void MenuItem_Delete_Click(object sender, RoutedEventArgs e) {
 			var m = (Machines)lvMachines.SelectedItem;
@@ -371,12 +385,12 @@ namespace MachineManager.Manager {
 				if(progress.ResultCode != 0) {
 					var descr = string.Format("Could not create snapshot: {0}", progress.Description);
 					Log.WL(descr);
+					session.UnlockMachine();
 					throw new Exception(descr);
 				}
 				Log.WL("Snapshot created with id '{0}'", id);
 			}
-			// Unlock runs only when the snapshot succeeds. If the snapshot throws, the session
-			// keeps the write lock.
+			// A failed snapshot unlocks before it throws, so the write lock is not kept.
 			session.UnlockMachine();
 			return id;
 		}
@@ -482,8 +496,7 @@ namespace MachineManager.Manager {
 		public async Task<Session> LaunchIMachine(IMachine im) {
 			using(ActivityIndicator.GetDisposable("Launching Machine")) {
 				var session = new Session();
-				// A launch failure is only logged, and the session is still returned. The later
-				// guest-session steps then fail on their own.
+				// A launch failure throws, so the guest-session steps are not reached.
 				var progress = im.LaunchVMProcess(session, "gui", "");
 				while(progress.Completed != 1) {
 					await Task.Delay(50);
@@ -491,7 +504,9 @@ namespace MachineManager.Manager {
 				if(progress.ResultCode == 0) {
 					Log.WL("Machine launched!");
 				} else {
-					Log.WL("Could not launch machine: '{0}'", progress.Description);
+					var descr = string.Format("Could not launch machine: '{0}'", progress.Description);
+					Log.WL(descr);
+					throw new Exception(descr);
 				}
 				return session;
 			}
@@ -586,41 +601,45 @@ namespace MachineManager.Manager {
 			using(ActivityIndicator.GetDisposable("Applying Machine Attributes")) {
 				var session = new Session();
 				try {
-					// A failed lock is only logged. The steps that follow then work on
-					// session.Machine, which has no locked machine behind it.
+					// A failed lock is logged and thrown on, as the steps that follow need
+					// session.Machine, which has no locked machine behind it then.
 					to.LockMachine(session, LockType.LockType_Write);
 				} catch(Exception e) {
 					Log.Error("Could not lock machine to apply attributes: '{0}'", e.Message);
+					throw;
 				}
 				var m = session.Machine;
-				m.ClipboardMode = ClipboardMode.ClipboardMode_Bidirectional;
-				m.DnDMode = DnDMode.DnDMode_Bidirectional;
-				// GUI/LastGuestSizeHint == "width,height"
-				if(from.Resolution != null) {
-					string val = from.Resolution.width + "," + from.Resolution.height;
-					SetExtraData(m, "GUI/LastGuestSizeHint", val);
+				try {
+					m.ClipboardMode = ClipboardMode.ClipboardMode_Bidirectional;
+					m.DnDMode = DnDMode.DnDMode_Bidirectional;
+					// GUI/LastGuestSizeHint == "width,height"
+					if(from.Resolution != null) {
+						string val = from.Resolution.width + "," + from.Resolution.height;
+						SetExtraData(m, "GUI/LastGuestSizeHint", val);
+					}
+					// GUI/ScaleFactor == "x.xx"
+					if(from.ScaleFactor != null) {
+						// The scale is stored as a fraction: 125 percent becomes "1.25", with a point
+						// in every culture.
+						string val = (from.ScaleFactor.percentage / 100.0f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+						SetExtraData(m, "GUI/ScaleFactor", val);
+					}
+					// MM/v3/Wallpaper/Path == "relative/path/to/wallpaper"
+					if(from.Wallpaper != null) {
+						SetExtraData(m, "MM/v3/Wallpaper/Path", from.Wallpaper.PathRelative);
+						SetExtraData(m, "MM/v3/Wallpaper/Filename", from.Wallpaper.file_name);
+					}
+					// The menu bar, status bar and guest auto-resize are always turned off, whatever
+					// the model says.
+					SetExtraData(m, "GUI/MenuBar/Enabled", "false");
+					SetExtraData(m, "GUI/StatusBar/Enabled", "false");
+					SetExtraData(m, "GUI/AutoresizeGuest", "false");
+					await Task.Run(delegate {
+						               m.SaveSettings();
+					               });
+				} finally {
+					session.UnlockMachine();
 				}
-				// GUI/ScaleFactor == "x.xx"
-				if(from.ScaleFactor != null) {
-					// The scale is stored as a fraction: 125 percent becomes "1.25". ToString uses
-					// the current culture, so some cultures write "1,25".
-					string val = (from.ScaleFactor.percentage / 100.0f).ToString();
-					SetExtraData(m, "GUI/ScaleFactor", val);
-				}
-				// MM/v3/Wallpaper/Path == "relative/path/to/wallpaper"
-				if(from.Wallpaper != null) {
-					SetExtraData(m, "MM/v3/Wallpaper/Path", from.Wallpaper.PathRelative);
-					SetExtraData(m, "MM/v3/Wallpaper/Filename", from.Wallpaper.file_name);
-				}
-				// The menu bar, status bar and guest auto-resize are always turned off, whatever
-				// the model says.
-				SetExtraData(m, "GUI/MenuBar/Enabled", "false");
-				SetExtraData(m, "GUI/StatusBar/Enabled", "false");
-				SetExtraData(m, "GUI/AutoresizeGuest", "false");
-				await Task.Run(delegate {
-					               m.SaveSettings();
-				               });
-				session.UnlockMachine();
 			}
 		}
 		public void SetExtraData(IMachine machine, string key, string value) {
@@ -672,40 +691,40 @@ namespace MachineManager.Manager {
 			}
 		}
 		public async Task CopyFileToGuest(Models.Machines machine, string hostPath, string guestPath, bool overwrite = false) {
-			// When the file exists and overwrite is true, the file is only deleted and not copied
-			// again. A second call is needed to put the new copy in place.
+			// When the file exists and overwrite is true, the file is deleted and then copied
+			// again.
 			if(GuestFileExists(machine, guestPath)) {
 				if(overwrite == false) {
 					Log.WL("File '{0}' already exists on guest", guestPath);
+					return;
 				} else {
 					GuestDeleteFile(machine, guestPath);
 				}
-			} else {
-				try {
-					Log.WL("Copying '{0}' to '{1}'", hostPath, guestPath);
-					var flags = new FileCopyFlag[0] {
-						
-					};
-					// guestPath here is a directory, such as GuestSetupDirectory. This call copies
-					// into it.
-					var progress = machine.VBoxGuestSession.FileCopyToGuest(hostPath, guestPath, flags);
-					Log.WL("Progress, operationCount: {0}, operation: {1} ({2})",
-						progress.OperationCount,
-						progress.Operation,
-						progress.OperationDescription
-					);
-					await Task.Run(delegate {
-						               // Only the current operation of the progress is awaited.
-						               // The operation count is logged to show how many steps
-						               // there are.
-						               progress.WaitForOperationCompletion(progress.Operation, 0);
-					               });
+			}
+			try {
+				Log.WL("Copying '{0}' to '{1}'", hostPath, guestPath);
+				var flags = new FileCopyFlag[0] {
 					
-					Log.WL("Done");
-				}
-				catch(Exception e) {
-					Log.WL("Error while copying file: {0}", e.Message);
-				}
+				};
+				// guestPath here is a directory, such as GuestSetupDirectory. This call copies
+				// into it.
+				var progress = machine.VBoxGuestSession.FileCopyToGuest(hostPath, guestPath, flags);
+				Log.WL("Progress, operationCount: {0}, operation: {1} ({2})",
+					progress.OperationCount,
+					progress.Operation,
+					progress.OperationDescription
+				);
+				await Task.Run(delegate {
+					               // Only the current operation of the progress is awaited.
+					               // The operation count is logged to show how many steps
+					               // there are.
+					               progress.WaitForOperationCompletion(progress.Operation, 0);
+				               });
+				
+				Log.WL("Done");
+			}
+			catch(Exception e) {
+				Log.WL("Error while copying file: {0}", e.Message);
 			}
 		}
 		public async Task CopyDirectoryToGuest(Models.Machines machine, string hostPath, string guestPath, bool overwrite = false) {
@@ -736,7 +755,7 @@ namespace MachineManager.Manager {
 				};
 				machine.VBoxGuestSession.DirectoryCreate(
 					path,
-					777,    // mode
+					Convert.ToUInt32("777", 8),    // mode
 					flags);
 			} catch(Exception e) {
 				Log.WL("Could not create directory '{0}': {1}", path, e.Message);
