@@ -56,7 +56,7 @@ namespace MachineManager.Downloader
         void Delete();
     }
 
-    public class Downloader : IDownloader, System.ComponentModel.INotifyPropertyChanged
+    public class Downloader : IDownloader, INotifyPropertyChanged
     {
         private string _name;
         private string _url;
@@ -562,7 +562,7 @@ namespace MachineManager.Downloader
             client = new WebClient();
             client.DownloadFileCompleted += Client_DownloadFileCompleted;
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
-            Log.WriteLine("Starting the download of '{0}' to '{1}'", new object[] { FromUrl, Path });
+            Log.WriteLine("Starting the download of '{0}' to '{1}'", FromUrl, Path);
             // State is set before the await so the stopwatch is running while progress events
             // arrive.
             State = States.Downloading;
@@ -573,7 +573,7 @@ namespace MachineManager.Downloader
             }
             catch (WebException ex)
             {
-                Log.WriteLine("Error while downloading '{0}' to '{1}': '{2}'", new object[] { FromUrl, Path, ex.Message });
+                Log.WriteLine("Error while downloading '{0}' to '{1}': '{2}'", FromUrl, Path, ex.Message);
 
                 // Only moves to Failed if no completion event has already set another state.
                 if (State == States.Downloading)
@@ -616,7 +616,7 @@ namespace MachineManager.Downloader
             }
             else if (e.Error != null)
             {
-                Log.WriteLine("Error while downloading '{0}' to '{1}': '{2}'", new object[] { FromUrl, Path, e.Error.Message });
+                Log.WriteLine("Error while downloading '{0}' to '{1}': '{2}'", FromUrl, Path, e.Error.Message);
                 State = States.Failed;
             }
             else
@@ -654,7 +654,7 @@ namespace MachineManager.Downloader
                 // that once the metadata gives the name; ToFolder holds other downloads too.
                 Path = null;
                 var handle = session.AddTorrent(param);
-                bool HasMetadata = false;
+                bool hasMetadata = false;
 
                 // Name can be empty here until metadata arrives; the loop sets it again once
                 // HasMetadata turns true.
@@ -665,9 +665,9 @@ namespace MachineManager.Downloader
                 while (true)
                 {
                     var status = handle.QueryStatus();
-                    if (status.HasMetadata && !HasMetadata)
+                    if (status.HasMetadata && !hasMetadata)
                     {
-                        HasMetadata = true;
+                        hasMetadata = true;
                         Name = status.Name;
                         Path = System.IO.Path.Combine(ToFolder, Name);
                     }

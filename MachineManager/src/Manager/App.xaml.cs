@@ -62,7 +62,7 @@ namespace MachineManager.Manager
             Config.Save("config.xml");
 
             //Close the mutex
-            if(singleGlobalInstance != null && singleGlobalInstance._hasHandle)
+            if(singleGlobalInstance._hasHandle)
             {
                 singleGlobalInstance.Dispose();
             }

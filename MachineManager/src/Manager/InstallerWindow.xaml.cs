@@ -70,8 +70,8 @@ namespace MachineManager.Manager
                 catch (Exception x)
                 {
                     Log.WL("Error while downloading VirtualBox from '{0}' to '{1}': {2}", 
-                        "http://vm-portal.example/downloads/VirtualBox/VirtualBox-5.2.2-119230-Win.exe", Paths.TmpDirectory, x.Message);
-                    throw x;
+                        downloader.FromUrl, Paths.TmpDirectory, x.Message);
+                    throw;
                 }
 
                 Log.WL("Download completed to '{0}' '{1}'", downloader.Path, downloader.Name);

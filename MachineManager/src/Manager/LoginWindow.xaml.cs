@@ -116,9 +116,7 @@ namespace MachineManager.Manager
             ActivityIndicator = new ActivityIndicator();
             ActivityIndicator.ScaleFactor = 0.85;
 
-            DateTime now = Convert.ToDateTime(DateTime.Now.ToString());
-
-            string year = now.Year.ToString();
+            string year = DateTime.Now.Year.ToString();
             lblCopyright.Content = lblCopyright.Content.ToString().Replace(":CURRENT_YEAR:", year);
 
             this.Config = ((App)Application.Current).Config;

@@ -16,7 +16,7 @@ using MachineManager.RestWrapper;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using VirtualBox;
-using DownloaderHTTP = MachineManager.Downloader.Downloader;
+using BaseDownloader = MachineManager.Downloader.Downloader;
 using Path = System.IO.Path;
 
 namespace MachineManager.Manager {
@@ -101,11 +101,11 @@ namespace MachineManager.Manager {
 		}
 		void DownloadCancel(object sender, RoutedEventArgs e) {
 			Log.WriteLine("Canceling download");
-			((DownloaderHTTP)lvDownloads.SelectedItem).Cancel();
+			((BaseDownloader)lvDownloads.SelectedItem).Cancel();
 		}
 		void DownloadRemove(object sender, RoutedEventArgs e) {
 			Log.WriteLine("Removing download");
-			var item = (DownloaderHTTP)lvDownloads.SelectedItem;
+			var item = (BaseDownloader)lvDownloads.SelectedItem;
 			item.Cancel();
 			Downloads.Remove(item);
 		}
@@ -214,8 +214,8 @@ namespace MachineManager.Manager {
 			RefreshIMachines();
 			RefreshMachineWallpapers();
 		}
-		private ObservableCollection<DownloaderHTTP> _Downloads = new ObservableCollection<DownloaderHTTP>();
-		public ObservableCollection<DownloaderHTTP> Downloads {
+		private ObservableCollection<BaseDownloader> _Downloads = new ObservableCollection<BaseDownloader>();
+		public ObservableCollection<BaseDownloader> Downloads {
 			get { return this._Downloads; }
 			set {
 				if (Equals(this._Downloads, value))
@@ -234,7 +234,7 @@ namespace MachineManager.Manager {
 				this.OnPropertyChanged("DownloadUrls");
 			}
 		}
-		async Task<DownloaderHTTP> Download(string url, bool attachToExisting = true) {
+		async Task<BaseDownloader> Download(string url, bool attachToExisting = true) {
 			Log.WriteLine("Downloading: '{0}'", url);
 			// Downloads are kept unique by URL. A caller asking for a URL already in the list
 			// either gets null, when attachToExisting is false, or waits for that download and
@@ -255,7 +255,7 @@ namespace MachineManager.Manager {
 			}
 			return await DownloadHTTP(url);
 		}
-		async Task<DownloaderHTTP> DownloadHTTP(string url) {
+		async Task<BaseDownloader> DownloadHTTP(string url) {
 			var downloader = new WebDownloader() {
 				FromUrl = url,
 				ToFolder = Paths.TmpDirectory,
@@ -265,7 +265,7 @@ namespace MachineManager.Manager {
 			await downloader.Start();
 			return downloader;
 		}
-		async Task<DownloaderHTTP> DownloadTorrent(string url) {
+		async Task<BaseDownloader> DownloadTorrent(string url) {
 			var downloader = new TorrentDownloader() {
 				FromUrl = url,
 				ToFolder = Paths.TmpDirectory,
@@ -451,7 +451,7 @@ namespace MachineManager.Manager {
 			if(imachine == null) {
 				Log.WL("IMachine not found");
 				if(m.VBoxBaseMachine == null) {
-					var exc = String.Format("BaseMachine not found, cannot launch!");
+					var exc = "BaseMachine not found, cannot launch!";
 					Log.WL(exc);
 					throw new Exception(exc);
 				}
@@ -460,7 +460,7 @@ namespace MachineManager.Manager {
 				m.VBoxMachine = imachine;
 			}
 			if(imachine == null) {
-				var exc = String.Format("Cannot launch machine, no IMachine found!");
+				var exc = "Cannot launch machine, no IMachine found!";
 				Log.WL(exc);
 				throw new Exception(exc);
 			}
@@ -523,7 +523,7 @@ namespace MachineManager.Manager {
 				Log.WL("Waiting for start");
 				// A timeout of 0 means wait without limit. The wait runs on a worker thread
 				// because WaitFor blocks.
-				var res1 = await Task.Run(delegate {
+				await Task.Run(delegate {
 					                          return guestSession.WaitFor(
 						                          (uint)GuestSessionWaitForFlag.GuestSessionWaitForFlag_Start,
 						                          0);
@@ -570,7 +570,7 @@ namespace MachineManager.Manager {
 							                                       timeout);
 					                                       });
 					Log.WL("Waiting for process to be started");
-					var wait_result = await Task.Run(delegate {
+					await Task.Run(delegate {
 						                                 return process.WaitFor(
 							                                 (uint)ProcessWaitForFlag.ProcessWaitForFlag_Start,
 							                                 timeout);
@@ -730,12 +730,9 @@ namespace MachineManager.Manager {
 		public async Task CopyDirectoryToGuest(Models.Machines machine, string hostPath, string guestPath, bool overwrite = false) {
 			// The result is ignored. When the directory cannot be created, the file copies fail
 			// and are logged one by one.
-			var created = GuestCreateDirectory(machine, guestPath);
+			GuestCreateDirectory(machine, guestPath);
 			try {
 				Log.WL("Copying directory '{0}' to '{1}'", hostPath, guestPath);
-				var flags = new FileCopyFlag[0] {
-					
-				};
 				// Only top-level files are copied. Subdirectories of the host folder are skipped.
 				var files = Directory.GetFiles(hostPath);
 				foreach(var f in files) {
@@ -805,7 +802,7 @@ namespace MachineManager.Manager {
 			try {
 				// A return value of 1 means the file exists. Any error counts as not existing,
 				// which includes a guest session that is not ready yet.
-				ret = machine.VBoxGuestSession.FileExists(path, 0) == 1 ? true : false;
+				ret = machine.VBoxGuestSession.FileExists(path, 0) == 1;
 			} catch(Exception) {
 				
 			}

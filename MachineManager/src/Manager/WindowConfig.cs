@@ -3,7 +3,7 @@ using System.Windows;
 namespace MachineManager.Manager
 {
     /// <summary>
-    /// Saved window placement. -1 means no stored position and 0x270F (9999) means no stored size.
+    /// Saved window placement. -1 means no stored position and 9999 means no stored size.
     /// </summary>
     public class WindowConfig
     {
@@ -11,7 +11,7 @@ namespace MachineManager.Manager
         /// Defaults are sentinels rather than real values, so a window that really sits at -1 is
         /// treated as unset.
         /// </summary>
-        public double Left = -1, Top = -1, Width = 0x270F, Height = 0x270F;
+        public double Left = -1, Top = -1, Width = 9999, Height = 9999;
         public bool Maximized;
 
         /// <summary>
@@ -37,11 +37,11 @@ namespace MachineManager.Manager
             // is kept.
             if(window.ResizeMode == ResizeMode.CanResize || window.ResizeMode == ResizeMode.CanResizeWithGrip)
             {
-                if(config.Width != 0x270F)
+                if(config.Width != 9999)
                 {
                     window.Width = config.Width;
                 }
-                if(config.Height != 0x270F)
+                if(config.Height != 9999)
                 {
                     window.Height = config.Height;
                 }
