@@ -31,7 +31,7 @@ namespace MachineManager.Tests
             Assert.True(loaded.RememberMe);
             Assert.Equal("alice", loaded.Username);
             Assert.Equal("127.0.0.1", loaded.ShareAddress);
-            Assert.Equal(new[] { 10.0, 20.0, 0x270F, 0x270F }, new[] { loaded.loginWindow.Left, loaded.loginWindow.Top, loaded.loginWindow.Width, loaded.loginWindow.Height });
+            Assert.Equal(new[] { 10.0, 20.0, 9999, 9999 }, new[] { loaded.loginWindow.Left, loaded.loginWindow.Top, loaded.loginWindow.Width, loaded.loginWindow.Height });
             Assert.Equal(new[] { 30.0, 40.0, 800, 600 }, new[] { loaded.mainWindow.Left, loaded.mainWindow.Top, loaded.mainWindow.Width, loaded.mainWindow.Height });
             Assert.True(loaded.mainWindow.Maximized);
 

@@ -374,24 +374,26 @@ namespace MachineManager.Manager {
 				throw new Exception("Could not lock machine!");
 			}
 			var id = string.Empty;
-			using(ActivityIndicator.GetDisposable("Creating a snapshot")) {
-				var m = session.Machine;
-				var progress = m.TakeSnapshot(name, "", 0, out id);
-				// Completed is a COM integer flag, where 1 means done. The loop polls every 50 ms
-				// on the UI context instead of blocking it, and it has no timeout.
-				while(progress.Completed != 1) {
-					await Task.Delay(50);
+			// The write lock is released whether the snapshot succeeds or fails.
+			try {
+				using(ActivityIndicator.GetDisposable("Creating a snapshot")) {
+					var m = session.Machine;
+					var progress = m.TakeSnapshot(name, "", 0, out id);
+					// Completed is a COM integer flag, where 1 means done. The loop polls every 50 ms
+					// on the UI context instead of blocking it, and it has no timeout.
+					while(progress.Completed != 1) {
+						await Task.Delay(50);
+					}
+					if(progress.ResultCode != 0) {
+						var descr = string.Format("Could not create snapshot: {0}", progress.Description);
+						Log.WL(descr);
+						throw new Exception(descr);
+					}
+					Log.WL("Snapshot created with id '{0}'", id);
 				}
-				if(progress.ResultCode != 0) {
-					var descr = string.Format("Could not create snapshot: {0}", progress.Description);
-					Log.WL(descr);
-					session.UnlockMachine();
-					throw new Exception(descr);
-				}
-				Log.WL("Snapshot created with id '{0}'", id);
+			} finally {
+				session.UnlockMachine();
 			}
-			// A failed snapshot unlocks before it throws, so the write lock is not kept.
-			session.UnlockMachine();
 			return id;
 		}
 		public async Task<IMachine> CloneMachine(IMachine source, Machines model) {
